@@ -1,10 +1,13 @@
+using Evlatia.DataLibrary.Caja;
+using Evlatia.DataLibrary.Compras;
 using Evlatia.DataLibrary.Configuration;
 using Evlatia.DataLibrary.Data;
+using Evlatia.DataLibrary.Instalaciones;
 using Evlatia.Entities;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using TransactionWrapper = Telnotra.Data.Wrappers.TransactionWrapper;
+using TransactionWrapper = Zeion.Data.Wrappers.TransactionWrapper;
 using TelnotraException = Telnotra.Exceptions.TelnotraException;
 using System;
 
@@ -293,7 +296,7 @@ namespace Evlatia.DataLibrary
         /// </summary>
         /// <param name="idGasto">Identifier of the gasto to search.</param>
         /// <returns>An instance of the Instalaciones class with the data obtained from the database.</returns>
-        public static Instalaciones ObtenerInstalacionesPorGasto(uint idGasto)
+        public static Evlatia.Entities.Instalaciones ObtenerInstalacionesPorGasto(uint idGasto)
         {
             return DAGastos.ObtenerInstalacionesPorGasto(idGasto);
         }
@@ -420,7 +423,7 @@ namespace Evlatia.DataLibrary
                 // 16. The discount is not subtracted here.
                 registro.Importe = (registro.Cantidad * registro.ValorUnitario);
                 registro.Impuestos = (registro.Importe * 0.16M);
-                registro.Origen = gasto.Proceso;
+                registro.Origen = gasto.Origen;
                 registro.ModificadoPor = idUsuario;
                 if (!DAGastos.GuardarComprobacion(registro, etransaccion.Connection, etransaccion.Transaction))
                     throw new TelnotraException(Properties.Resources.ComprobacionGastoNoGuardada);
@@ -1056,7 +1059,7 @@ namespace Evlatia.DataLibrary
                         Importe = facturado,
                         IdMetodoPago = 1,
                         Flujo = FlujoDevolucion.Negativo,
-                        Origen = registro.Proceso,
+                        Origen = registro.Origen,
                         Proceso = ProcesoDevolucion.Descripcion,
                         Status = StatusDevolucion.Pendiente,
                         ModificadoPor = 0
@@ -1071,7 +1074,7 @@ namespace Evlatia.DataLibrary
                         Importe = facturado,
                         IdMetodoPago = registro.Idmetodopago,
                         Flujo = FlujoDevolucion.Negativo,
-                        Origen = registro.Proceso,
+                        Origen = registro.Origen,
                         Proceso = ProcesoDevolucion.Descripcion,
                         Status = StatusDevolucion.Pendiente,
                         ModificadoPor = 0
@@ -1094,7 +1097,7 @@ namespace Evlatia.DataLibrary
                         Importe = facturado,
                         IdMetodoPago = 1,
                         Flujo = FlujoDevolucion.Negativo,
-                        Origen = registro.Proceso,
+                        Origen = registro.Origen,
                         Proceso = ProcesoDevolucion.Anticipo,
                         Status = StatusDevolucion.Pendiente,
                         ModificadoPor = 0
@@ -1109,7 +1112,7 @@ namespace Evlatia.DataLibrary
                         Importe = facturado,
                         IdMetodoPago = registro.Idmetodopago,
                         Flujo = FlujoDevolucion.Negativo,
-                        Origen = registro.Proceso,
+                        Origen = registro.Origen,
                         Proceso = ProcesoDevolucion.Anticipo,
                         Status = StatusDevolucion.Pendiente,
                         ModificadoPor = 0
@@ -1137,7 +1140,7 @@ namespace Evlatia.DataLibrary
                         Importe = devolver,
                         IdMetodoPago = 1,
                         Flujo = (devolver < 0) ? FlujoDevolucion.Negativo : FlujoDevolucion.Positivo,
-                        Origen = registro.Proceso,
+                        Origen = registro.Origen,
                         Proceso = ProcesoDevolucion.Descripcion,
                         Status = (devolver < 0) ? StatusDevolucion.Pendiente : StatusDevolucion.Autorizado,
                         ModificadoPor = 0
@@ -1152,7 +1155,7 @@ namespace Evlatia.DataLibrary
                         Importe = devolver,
                         IdMetodoPago = registro.Idmetodopago,
                         Flujo = (devolver < 0) ? FlujoDevolucion.Negativo : FlujoDevolucion.Positivo,
-                        Origen = registro.Proceso,
+                        Origen = registro.Origen,
                         Proceso = ProcesoDevolucion.Descripcion,
                         Status = (devolver < 0) ? StatusDevolucion.Pendiente : StatusDevolucion.Autorizado,
                         ModificadoPor = 0
