@@ -41,6 +41,19 @@ namespace Evlatia.DataLibrary.Tests
             };
         }
 
+        protected static Gasto Guardado(decimal recibido, params Comprobacion[] renglones)
+        {
+            var gasto = NuevoGasto(recibido, renglones);
+            Assert.True(BMGastos.GuardarGasto(gasto));
+            return gasto;
+        }
+
+        protected static void CambiarStatus(Gasto gasto, StatusGasto status)
+        {
+            gasto.Status = status;
+            Assert.True(Data.DAGastos.GuardarGasto(gasto));
+        }
+
         /// <summary>
         /// Writes data that other parts of the larger program own, and returns the new row's id.
         /// </summary>

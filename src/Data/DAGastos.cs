@@ -949,14 +949,12 @@ namespace Evlatia.DataLibrary.Data
             cmd["P_IdConcepto"] = idConcepto;
             cmd["P_IdSucursal"] = idSucursal;
             cmd["P_Importe"] = importe;
-            cmd["P_CveStatus"] = status;
+            cmd["P_CveStatus"] = StatusHelper.ToString(status);
             cmd["P_IdUsuario"] = idUsuario;
 
-            using (TransactionWrapper wrapper = new TransactionWrapper(Globales.ConnectionString, conexion, transaccion))
-            using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, cmd))
+            using (AutoCommitTransactionWrapper wrapper = new AutoCommitTransactionWrapper(Globales.ConnectionString, conexion, transaccion))
             {
-                // P_Id is read from the command after the reader is opened. The new or updated
-                // prorrateo id is expected as an output value, and 0 gives null.
+                // The new or updated prorrateo id is expected as an output value, and 0 gives null.
                 id = cmd.GetUInt(wrapper, "P_Id");
                 if (id != 0)
                     return ObtenerProrrateoPorId(id, wrapper.Connection);
@@ -978,7 +976,7 @@ namespace Evlatia.DataLibrary.Data
             cmd["P_IdConcepto"] = registro.IdConcepto;
             cmd["P_IdSucursal"] = registro.IdSucursal;
             cmd["P_Importe"] = registro.Importe;
-            cmd["P_CveStatus"] = registro.Status;
+            cmd["P_CveStatus"] = StatusHelper.ToString(registro.Status);
             cmd["P_IdUsuario"] = registro.ModificadoPor;
 
             using (AutoCommitTransactionWrapper wrapper = new AutoCommitTransactionWrapper(Globales.ConnectionString, conexion, transaccion))

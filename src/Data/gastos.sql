@@ -195,6 +195,28 @@ BEGIN
     END IF;
 END //
 
+-- Gastos por filtros; sin autorizador, P_IdUsuario da los del empleado (que autoriza o capturó).
+-- Folio es el Id del gasto; 0 o '' no filtran; P_Pagina y P_Registros en 0, sin paginar.
+CREATE PROCEDURE Gastos_ObtenerUltimate(P_FechaInicial DATETIME, P_FechaFinal DATETIME, P_IdAutoriza INT UNSIGNED,
+    P_IdSede INT UNSIGNED, P_IdUsuario INT UNSIGNED, P_FolioInicial INT UNSIGNED, P_FolioFinal INT UNSIGNED,
+    P_CveOrigen VARCHAR(5), P_CveStatus VARCHAR(5), P_Pagina INT UNSIGNED, P_Registros INT UNSIGNED)
+BEGIN
+    DECLARE V_Desde BIGINT UNSIGNED DEFAULT IF(P_Pagina > 0 AND P_Registros > 0, (P_Pagina - 1) * P_Registros, 0);
+    DECLARE V_Cuantos BIGINT UNSIGNED DEFAULT IF(P_Registros > 0, P_Registros, 18446744073709551615);
+
+    SELECT * FROM gastos g
+    WHERE DATE(g.FechaInicio) BETWEEN DATE(P_FechaInicial) AND DATE(P_FechaFinal)
+        AND (P_IdAutoriza = 0 OR g.IdAutoriza = P_IdAutoriza)
+        AND (P_IdSede = 0 OR g.IdSede = P_IdSede)
+        AND (P_IdUsuario = 0 OR g.IdAutoriza = P_IdUsuario OR g.CreadoPor = P_IdUsuario)
+        AND (P_FolioInicial = 0 OR g.Id >= P_FolioInicial)
+        AND (P_FolioFinal = 0 OR g.Id <= P_FolioFinal)
+        AND (P_CveOrigen = '' OR g.CveOrigen = P_CveOrigen)
+        AND (P_CveStatus = '' OR g.CveStatus = P_CveStatus)
+    ORDER BY g.Id
+    LIMIT V_Desde, V_Cuantos;
+END //
+
 -- Comprobaciones
 
 CREATE PROCEDURE Comprobaciones_ObtenerPorId(P_Id INT UNSIGNED)
@@ -226,6 +248,77 @@ BEGIN
         WHERE Id = P_Id;
         SET P_Id = (SELECT Id FROM comprobaciones WHERE Id = P_Id);
     END IF;
+END //
+
+-- Renglones por filtros; P_Cantidad y P_Descripcion en 0 dejan fuera esas columnas.
+CREATE PROCEDURE Comprobaciones_Obtener(P_IdGasto INT UNSIGNED, P_IdConcepto INT UNSIGNED, P_Cantidad INT UNSIGNED,
+    P_Descripcion INT UNSIGNED, P_CveOrigen VARCHAR(5), P_CveTipo VARCHAR(5), P_CveStatus VARCHAR(5),
+    P_Pagina INT UNSIGNED, P_Registros INT UNSIGNED)
+BEGIN
+    DECLARE V_Desde BIGINT UNSIGNED DEFAULT IF(P_Pagina > 0 AND P_Registros > 0, (P_Pagina - 1) * P_Registros, 0);
+    DECLARE V_Cuantos BIGINT UNSIGNED DEFAULT IF(P_Registros > 0, P_Registros, 18446744073709551615);
+
+    SELECT Id, IdGasto, IdFactura, IF(P_Cantidad > 0, Cantidad, NULL) AS Cantidad,
+        IF(P_Descripcion > 0, Descripcion, NULL) AS Descripcion, ValorUnitario, Descuento, Importe, Impuestos,
+        CveOrigen, CveTipo, CveProcesado, CveStatus, ModificadoPor
+    FROM comprobaciones
+    WHERE (P_IdGasto = 0 OR IdGasto = P_IdGasto)
+        AND (P_IdConcepto = 0 OR Id = P_IdConcepto)
+        AND (P_CveOrigen = '' OR CveOrigen = P_CveOrigen)
+        AND (P_CveTipo = '' OR CveTipo = P_CveTipo)
+        AND (P_CveStatus = '' OR CveStatus = P_CveStatus)
+    ORDER BY Id
+    LIMIT V_Desde, V_Cuantos;
+END //
+
+CREATE PROCEDURE Comprobaciones_ObtenerPorFactura(P_IdFactura INT UNSIGNED)
+BEGIN
+    SELECT * FROM comprobaciones WHERE IdFactura = P_IdFactura ORDER BY Id;
+END //
+
+CREATE PROCEDURE Comprobaciones_EliminarNoComprobable(P_Id INT UNSIGNED, P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE comprobaciones SET CveStatus = 'I', ModificadoPor = P_IdUsuario WHERE Id = P_Id;
+END //
+
+CREATE PROCEDURE Comprobaciones_ObtenerProrrateoPorId(P_Id INT UNSIGNED)
+BEGIN
+    SELECT * FROM prorrateos WHERE Id = P_Id;
+END //
+
+CREATE PROCEDURE Comprobaciones_ObtenerProrrateoPorComprobacion(P_IdConcepto INT UNSIGNED, P_CveStatus VARCHAR(5))
+BEGIN
+    SELECT * FROM prorrateos
+    WHERE IdConcepto = P_IdConcepto AND (P_CveStatus = '' OR CveStatus = P_CveStatus)
+    ORDER BY Id;
+END //
+
+-- Sin gasto, el prorrateo toma el de su renglón.
+CREATE PROCEDURE Comprobaciones_AplicarProrrateo(INOUT P_Id INT UNSIGNED, P_IdGasto INT UNSIGNED,
+    P_IdConcepto INT UNSIGNED, P_IdSucursal INT UNSIGNED, P_Importe DECIMAL(18,4), P_CveStatus VARCHAR(5),
+    P_IdUsuario INT UNSIGNED)
+BEGIN
+    IF P_IdGasto = 0 THEN
+        SET P_IdGasto = (SELECT IdGasto FROM comprobaciones WHERE Id = P_IdConcepto);
+    END IF;
+
+    IF P_Id = 0 THEN
+        INSERT INTO prorrateos (IdGasto, IdConcepto, IdSucursal, Importe, CveStatus, ModificadoPor)
+        VALUES (P_IdGasto, P_IdConcepto, P_IdSucursal, P_Importe, P_CveStatus, P_IdUsuario);
+        SET P_Id = LAST_INSERT_ID();
+    ELSE
+        UPDATE prorrateos SET IdGasto = P_IdGasto, IdConcepto = P_IdConcepto, IdSucursal = P_IdSucursal,
+            Importe = P_Importe, CveStatus = P_CveStatus, ModificadoPor = P_IdUsuario
+        WHERE Id = P_Id;
+        SET P_Id = (SELECT Id FROM prorrateos WHERE Id = P_Id);
+    END IF;
+END //
+
+-- Prorrateos
+
+CREATE PROCEDURE Prorrateos_EliminarSucursal(P_Id INT UNSIGNED, P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE prorrateos SET CveStatus = 'I', ModificadoPor = P_IdUsuario WHERE Id = P_Id;
 END //
 
 DELIMITER ;
