@@ -741,9 +741,11 @@ namespace Evlatia.DataLibrary
                         throw new TelnotraException("Ocurrió un error al guardar los registros de devolución.");
                 }
                 // When any entry is born Autorizado (money owed back by the employee), the expense
-                // becomes ADevolver.
+                // becomes ADevolver; otherwise it is Comprobando, waiting for authorization.
                 if (devoluciones.Exists(d => d.Status == StatusDevolucion.Autorizado))
                     gasto.Status = StatusGasto.ADevolver;
+                else
+                    gasto.Status = StatusGasto.Comprobando;
 
                 // Aplicamos al comprobación de gasto.
                 gasto.ModificadoPor = idPersonal;
@@ -1302,7 +1304,7 @@ namespace Evlatia.DataLibrary
 
             var gasto = DAGastos.ObtenerGastoPorId(devolucion.IdGasto);
             if (gasto == null) throw new TelnotraException(Properties.Resources.GastoNoValido);
-            if (gasto.Status != StatusGasto.Autorizado)
+            if (gasto.Status != StatusGasto.Autorizado && gasto.Status != StatusGasto.ADevolver && gasto.Status != StatusGasto.Procesado)
                 throw new TelnotraException(Properties.Resources.GastoNoStatusValido, gasto.Status);
 
             Devolucion nuevaDevolucion = null;

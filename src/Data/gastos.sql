@@ -217,6 +217,49 @@ BEGIN
     LIMIT V_Desde, V_Cuantos;
 END //
 
+-- Gastos sobre los que puede actuar la operación (G: Capturando o ReCreado; C: Devuelto o
+-- Comprobando; P: Autorizado o ADevolver) que tienen devoluciones del proceso y de alguno de los
+-- status de pago dados (códigos separados por comas).
+CREATE PROCEDURE Gastos_ObtenerPorProcesoStatusPagosUltimate(P_FechaInicial DATETIME, P_FechaFinal DATETIME,
+    P_IdAutoriza INT UNSIGNED, P_IdSede INT UNSIGNED, P_FolioInicial INT UNSIGNED, P_FolioFinal INT UNSIGNED,
+    P_CveOperacion VARCHAR(5), P_CveOrigen VARCHAR(5), P_CveStatus VARCHAR(5), P_CveProceso VARCHAR(5),
+    P_CveStatusPago VARCHAR(50), P_Pagina INT UNSIGNED, P_Registros INT UNSIGNED)
+BEGIN
+    DECLARE V_Desde BIGINT UNSIGNED DEFAULT IF(P_Pagina > 0 AND P_Registros > 0, (P_Pagina - 1) * P_Registros, 0);
+    DECLARE V_Cuantos BIGINT UNSIGNED DEFAULT IF(P_Registros > 0, P_Registros, 18446744073709551615);
+
+    SELECT * FROM gastos g
+    WHERE DATE(g.FechaInicio) BETWEEN DATE(P_FechaInicial) AND DATE(P_FechaFinal)
+        AND (P_IdAutoriza = 0 OR g.IdAutoriza = P_IdAutoriza)
+        AND (P_IdSede = 0 OR g.IdSede = P_IdSede)
+        AND (P_FolioInicial = 0 OR g.Id >= P_FolioInicial)
+        AND (P_FolioFinal = 0 OR g.Id <= P_FolioFinal)
+        AND (P_CveOrigen = '' OR g.CveOrigen = P_CveOrigen)
+        AND (P_CveStatus = '' OR g.CveStatus = P_CveStatus)
+        AND CASE P_CveOperacion
+            WHEN 'G' THEN g.CveStatus IN ('C', 'R')
+            WHEN 'C' THEN g.CveStatus IN ('D', 'O')
+            WHEN 'P' THEN g.CveStatus IN ('A', 'V')
+            ELSE TRUE END
+        AND ((P_CveProceso = '' AND P_CveStatusPago = '') OR EXISTS (SELECT 1 FROM devoluciones d
+            WHERE d.IdGasto = g.Id AND (P_CveProceso = '' OR d.CveProceso = P_CveProceso)
+                AND (P_CveStatusPago = '' OR FIND_IN_SET(d.CveStatus, P_CveStatusPago))))
+    ORDER BY g.Id
+    LIMIT V_Desde, V_Cuantos;
+END //
+
+CREATE PROCEDURE Gastos_Procesar(INOUT P_Id INT UNSIGNED, P_CveStatus VARCHAR(5), P_CveProceso VARCHAR(5),
+    P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE gastos SET CveStatus = P_CveStatus, CveProceso = P_CveProceso, ModificadoPor = P_IdUsuario WHERE Id = P_Id;
+    SET P_Id = (SELECT Id FROM gastos WHERE Id = P_Id);
+END //
+
+CREATE PROCEDURE Gastos_Autorizar(P_IdGasto INT UNSIGNED, P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE gastos SET CveStatus = 'A', ModificadoPor = P_IdUsuario WHERE Id = P_IdGasto;
+END //
+
 -- Comprobaciones
 
 CREATE PROCEDURE Comprobaciones_ObtenerPorId(P_Id INT UNSIGNED)
@@ -319,6 +362,144 @@ END //
 CREATE PROCEDURE Prorrateos_EliminarSucursal(P_Id INT UNSIGNED, P_IdUsuario INT UNSIGNED)
 BEGIN
     UPDATE prorrateos SET CveStatus = 'I', ModificadoPor = P_IdUsuario WHERE Id = P_Id;
+END //
+
+-- Devoluciones
+
+CREATE PROCEDURE Devoluciones_ObtenerPorId(P_Id INT UNSIGNED)
+BEGIN
+    SELECT * FROM devoluciones WHERE Id = P_Id;
+END //
+
+CREATE PROCEDURE Devoluciones_ObtenerPorGasto(P_IdGasto INT UNSIGNED)
+BEGIN
+    SELECT * FROM devoluciones WHERE IdGasto = P_IdGasto ORDER BY Id;
+END //
+
+-- P_CveStatus toma varios códigos separados por comas.
+CREATE PROCEDURE Devoluciones_Obtener(P_IdGasto INT UNSIGNED, P_IdMetodoPago INT UNSIGNED, P_CveOrigen VARCHAR(5),
+    P_CveFlujo VARCHAR(5), P_CveProceso VARCHAR(5), P_CveStatus VARCHAR(50))
+BEGIN
+    SELECT * FROM devoluciones
+    WHERE (P_IdGasto = 0 OR IdGasto = P_IdGasto)
+        AND (P_IdMetodoPago = 0 OR IdMetodoPago = P_IdMetodoPago)
+        AND (P_CveOrigen = '' OR CveOrigen = P_CveOrigen)
+        AND (P_CveFlujo = '' OR CveFlujo = P_CveFlujo)
+        AND (P_CveProceso = '' OR CveProceso = P_CveProceso)
+        AND (P_CveStatus = '' OR FIND_IN_SET(CveStatus, P_CveStatus))
+    ORDER BY Id;
+END //
+
+CREATE PROCEDURE Devoluciones_Guardar(INOUT P_Id INT UNSIGNED, P_IdGasto INT UNSIGNED, P_Importe DECIMAL(18,4),
+    P_IdMetodoPago INT UNSIGNED, P_CveOrigen VARCHAR(5), P_CveFlujo VARCHAR(5), P_CveProceso VARCHAR(5),
+    P_CveStatus VARCHAR(5), P_IdUsuario INT UNSIGNED)
+BEGIN
+    IF P_Id = 0 THEN
+        INSERT INTO devoluciones (IdGasto, Importe, IdMetodoPago, CveOrigen, CveFlujo, CveProceso, CveStatus, ModificadoPor)
+        VALUES (P_IdGasto, P_Importe, P_IdMetodoPago, P_CveOrigen, P_CveFlujo, P_CveProceso, P_CveStatus, P_IdUsuario);
+        SET P_Id = LAST_INSERT_ID();
+    ELSE
+        UPDATE devoluciones SET IdGasto = P_IdGasto, Importe = P_Importe, IdMetodoPago = P_IdMetodoPago,
+            CveOrigen = P_CveOrigen, CveFlujo = P_CveFlujo, CveProceso = P_CveProceso, CveStatus = P_CveStatus,
+            ModificadoPor = P_IdUsuario
+        WHERE Id = P_Id;
+        SET P_Id = (SELECT Id FROM devoluciones WHERE Id = P_Id);
+    END IF;
+END //
+
+-- Aplica el pago del importe dado con el método dado.
+CREATE PROCEDURE Devoluciones_Aplicar(INOUT P_Id INT UNSIGNED, P_Importe DECIMAL(18,4), P_IdMetodo INT UNSIGNED,
+    P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE devoluciones SET Importe = P_Importe, IdMetodoPago = P_IdMetodo, CveStatus = 'L', FechaAplicado = NOW(),
+        ModificadoPor = P_IdUsuario
+    WHERE Id = P_Id;
+    SET P_Id = (SELECT Id FROM devoluciones WHERE Id = P_Id);
+END //
+
+-- Quita el pago: la devolución vuelve a estar autorizada.
+CREATE PROCEDURE Devoluciones_Desaplicar(P_Id INT UNSIGNED, P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE devoluciones SET CveStatus = 'A', FechaAplicado = NULL, ModificadoPor = P_IdUsuario WHERE Id = P_Id;
+END //
+
+-- Cheques de gasto
+
+CREATE PROCEDURE ChequesGasto_ObtenerPorId(P_Id INT UNSIGNED)
+BEGIN
+    SELECT * FROM cheques_gasto WHERE Id = P_Id;
+END //
+
+CREATE PROCEDURE ChequesGasto_ObtenerPorDevolucion(P_IdDevolucion INT UNSIGNED)
+BEGIN
+    SELECT * FROM cheques_gasto WHERE IdDevolucion = P_IdDevolucion AND CveStatus = 'A';
+END //
+
+CREATE PROCEDURE ChequesGasto_ObtenerPorFolio(P_IdBanco INT UNSIGNED, P_Folio VARCHAR(30))
+BEGIN
+    SELECT * FROM cheques_gasto WHERE IdBanco = P_IdBanco AND Folio = P_Folio AND CveStatus = 'A';
+END //
+
+CREATE PROCEDURE ChequesGasto_ObtenerPorGasto(P_IdGasto INT UNSIGNED)
+BEGIN
+    SELECT c.* FROM cheques_gasto c JOIN devoluciones d ON d.Id = c.IdDevolucion
+    WHERE d.IdGasto = P_IdGasto AND c.CveStatus = 'A'
+    ORDER BY c.Id;
+END //
+
+CREATE PROCEDURE ChequesGasto_Obtener(P_IdDevolucion INT UNSIGNED, P_IdBanco INT UNSIGNED, P_FechaInicial DATETIME,
+    P_FechaFinal DATETIME, P_CveStatus VARCHAR(5), P_Pagina INT UNSIGNED, P_Registros INT UNSIGNED)
+BEGIN
+    DECLARE V_Desde BIGINT UNSIGNED DEFAULT IF(P_Pagina > 0 AND P_Registros > 0, (P_Pagina - 1) * P_Registros, 0);
+    DECLARE V_Cuantos BIGINT UNSIGNED DEFAULT IF(P_Registros > 0, P_Registros, 18446744073709551615);
+
+    SELECT * FROM cheques_gasto
+    WHERE (P_IdDevolucion = 0 OR IdDevolucion = P_IdDevolucion)
+        AND (P_IdBanco = 0 OR IdBanco = P_IdBanco)
+        AND DATE(Fecha) BETWEEN DATE(P_FechaInicial) AND DATE(P_FechaFinal)
+        AND (P_CveStatus = '' OR CveStatus = P_CveStatus)
+    ORDER BY Id
+    LIMIT V_Desde, V_Cuantos;
+END //
+
+CREATE PROCEDURE ChequesGasto_Guardar(INOUT P_Id INT UNSIGNED, P_IdDevolucion INT UNSIGNED, P_IdBanco INT UNSIGNED,
+    P_Fecha DATETIME, P_Folio VARCHAR(30), P_Spei VARCHAR(50), P_Cuenta VARCHAR(30), P_IdBancoDestino INT UNSIGNED,
+    P_CuentaDestino VARCHAR(30), P_Sello VARCHAR(1000), P_NumeroCertificado VARCHAR(50), P_CadenaCDA VARCHAR(1000),
+    P_Usuario INT UNSIGNED)
+BEGIN
+    IF P_Id = 0 THEN
+        INSERT INTO cheques_gasto (IdDevolucion, IdBanco, Fecha, Folio, Spei, Cuenta, IdBancoDestino, CuentaDestino,
+            Sello, NumeroCertificado, CadenaCDA, ModificadoPor)
+        VALUES (P_IdDevolucion, P_IdBanco, P_Fecha, P_Folio, P_Spei, P_Cuenta, P_IdBancoDestino, P_CuentaDestino,
+            P_Sello, P_NumeroCertificado, P_CadenaCDA, P_Usuario);
+        SET P_Id = LAST_INSERT_ID();
+    ELSE
+        UPDATE cheques_gasto SET IdDevolucion = P_IdDevolucion, IdBanco = P_IdBanco, Fecha = P_Fecha, Folio = P_Folio,
+            Spei = P_Spei, Cuenta = P_Cuenta, IdBancoDestino = P_IdBancoDestino, CuentaDestino = P_CuentaDestino,
+            Sello = P_Sello, NumeroCertificado = P_NumeroCertificado, CadenaCDA = P_CadenaCDA, ModificadoPor = P_Usuario
+        WHERE Id = P_Id;
+        SET P_Id = (SELECT Id FROM cheques_gasto WHERE Id = P_Id);
+    END IF;
+END //
+
+-- Da de baja el cheque de la devolución.
+CREATE PROCEDURE ChequesGasto_Eliminar(P_IdDevolucion INT UNSIGNED)
+BEGIN
+    UPDATE cheques_gasto SET CveStatus = 'I' WHERE IdDevolucion = P_IdDevolucion;
+END //
+
+-- Métodos de pago
+
+CREATE PROCEDURE MetodosPago_ObtenerPorId(P_Id INT UNSIGNED)
+BEGIN
+    SELECT * FROM metodos_pago WHERE Id = P_Id;
+END //
+
+-- Privilegios
+
+CREATE PROCEDURE Privilegios_ValidarPermiso(P_IdPersonal INT UNSIGNED, P_Permiso VARCHAR(50))
+BEGIN
+    SELECT COUNT(*) FROM permisos_personal WHERE IdPersonal = P_IdPersonal AND Permiso = P_Permiso;
 END //
 
 DELIMITER ;
