@@ -682,8 +682,8 @@ namespace Evlatia.DataLibrary.Data
             cmd["P_Moneda"] = moneda;
             cmd["P_RubroNIF"] = rubroNIF;
             cmd["P_AgrupadorSAT"] = agrupadorSAT;
-            cmd["P_CveAfectable"] = afectable;
-            cmd["P_CveStatus"] = status;
+            cmd["P_CveAfectable"] = LogicalHelper.ToString(afectable);
+            cmd["P_CveStatus"] = StatusHelper.ToString(status);
             cmd["P_Pagina"] = pagina;
             cmd["P_Registros"] = registros;
 

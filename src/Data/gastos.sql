@@ -260,6 +260,64 @@ BEGIN
     UPDATE gastos SET CveStatus = 'A', ModificadoPor = P_IdUsuario WHERE Id = P_IdGasto;
 END //
 
+-- Una factura libre (sin IdCompra) se asigna al gasto; P_Id da la factura, o 0 si no se asignó.
+CREATE PROCEDURE Gastos_AsignarFactura(INOUT P_Id INT UNSIGNED, P_IdFactura INT UNSIGNED, P_IdGasto INT UNSIGNED)
+BEGIN
+    UPDATE comprobantes_proveedor SET IdCompra = P_IdGasto WHERE Id = P_IdFactura AND IdCompra IS NULL;
+    SET P_Id = IF(ROW_COUNT() > 0, P_IdFactura, 0);
+END //
+
+CREATE PROCEDURE Gastos_VerificarFacturaAsignada(P_IdFactura INT UNSIGNED)
+BEGIN
+    SELECT Id FROM comprobantes_proveedor WHERE Id = P_IdFactura AND IdCompra IS NOT NULL;
+END //
+
+CREATE PROCEDURE Gastos_ObtenerFacturasAsignadasPorGasto(P_IdGasto INT UNSIGNED)
+BEGIN
+    SELECT * FROM comprobantes_proveedor WHERE IdCompra = P_IdGasto ORDER BY Id;
+END //
+
+-- Libera la factura (del gasto dado, si se da) y da de baja los renglones que salieron de ella.
+CREATE PROCEDURE Gastos_DesasignarComprobante(P_IdFactura INT UNSIGNED, P_IdGasto INT UNSIGNED, P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE comprobaciones SET CveStatus = 'I', ModificadoPor = P_IdUsuario
+    WHERE IdFactura = P_IdFactura AND (P_IdGasto IS NULL OR IdGasto = P_IdGasto);
+    UPDATE comprobantes_proveedor SET IdCompra = NULL, ModificadoPor = P_IdUsuario
+    WHERE Id = P_IdFactura AND (P_IdGasto IS NULL OR IdCompra = P_IdGasto);
+END //
+
+CREATE PROCEDURE Gastos_ObtenerInstalaciones(P_IdGasto INT UNSIGNED)
+BEGIN
+    SELECT i.* FROM instalaciones i JOIN gastos_instalaciones gi ON gi.IdInstalacion = i.Id
+    WHERE gi.IdGasto = P_IdGasto
+    ORDER BY i.Id;
+END //
+
+CREATE PROCEDURE Gastos_ValidarInstalacionAsignada(P_Id INT UNSIGNED)
+BEGIN
+    SELECT IdGasto FROM gastos_instalaciones WHERE IdInstalacion = P_Id;
+END //
+
+CREATE PROCEDURE Gastos_TieneInstalaciones(P_IdGasto INT UNSIGNED)
+BEGIN
+    SELECT COUNT(*) FROM gastos_instalaciones WHERE IdGasto = P_IdGasto;
+END //
+
+CREATE PROCEDURE Gastos_VincularInstalacion(P_IdGasto INT UNSIGNED, P_IdInstalacion INT UNSIGNED)
+BEGIN
+    INSERT INTO gastos_instalaciones (IdGasto, IdInstalacion) VALUES (P_IdGasto, P_IdInstalacion);
+END //
+
+CREATE PROCEDURE Gastos_DesasignarInstalaciones(P_IdGasto INT UNSIGNED)
+BEGIN
+    DELETE FROM gastos_instalaciones WHERE IdGasto = P_IdGasto;
+END //
+
+CREATE PROCEDURE Gastos_Cancelar(P_Id INT UNSIGNED, P_IdUsuario INT UNSIGNED)
+BEGIN
+    UPDATE gastos SET CveStatus = 'X', ModificadoPor = P_IdUsuario WHERE Id = P_Id;
+END //
+
 -- Comprobaciones
 
 CREATE PROCEDURE Comprobaciones_ObtenerPorId(P_Id INT UNSIGNED)
@@ -486,6 +544,89 @@ END //
 CREATE PROCEDURE ChequesGasto_Eliminar(P_IdDevolucion INT UNSIGNED)
 BEGIN
     UPDATE cheques_gasto SET CveStatus = 'I' WHERE IdDevolucion = P_IdDevolucion;
+END //
+
+-- Instalaciones
+
+-- Por id o, con P_PorFolio, también por folio; el id tiene preferencia.
+CREATE PROCEDURE Instalaciones_Obtener(P_IdOFolio INT UNSIGNED, P_PorFolio BOOLEAN)
+BEGIN
+    SELECT * FROM instalaciones
+    WHERE Id = P_IdOFolio OR (P_PorFolio AND Folio = P_IdOFolio)
+    ORDER BY Id = P_IdOFolio DESC
+    LIMIT 1;
+END //
+
+-- Facturas de proveedor
+
+CREATE PROCEDURE ComprobantesProveedor_ObtenerConceptos(P_IdComprobante INT UNSIGNED)
+BEGIN
+    SELECT * FROM conceptos_comprobante WHERE IdComprobante = P_IdComprobante ORDER BY Id;
+END //
+
+CREATE PROCEDURE ComprobantesProveedor_ObtenerImpuestosPorConcepto(P_IdConcepto INT UNSIGNED)
+BEGIN
+    SELECT * FROM impuestos_concepto WHERE IdConcepto = P_IdConcepto ORDER BY Id;
+END //
+
+-- Centros de costos
+
+CREATE PROCEDURE CentrosCostos_ObtenerPorId(P_Id INT UNSIGNED)
+BEGIN
+    SELECT * FROM centros_costos WHERE Id = P_Id;
+END //
+
+-- 0, NULL o '' no filtran.
+CREATE PROCEDURE CentrosCostos_Obtener(P_Nivel INT UNSIGNED, P_Codigo VARCHAR(30), P_Nombre VARCHAR(150),
+    P_Efecto VARCHAR(5), P_DigitoAgrupador INT UNSIGNED, P_EdoFinanciero VARCHAR(50), P_Moneda VARCHAR(10),
+    P_RubroNIF INT UNSIGNED, P_AgrupadorSAT VARCHAR(30), P_CveAfectable VARCHAR(5), P_CveStatus VARCHAR(5),
+    P_Pagina INT UNSIGNED, P_Registros INT UNSIGNED)
+BEGIN
+    DECLARE V_Desde BIGINT UNSIGNED DEFAULT IF(P_Pagina > 0 AND P_Registros > 0, (P_Pagina - 1) * P_Registros, 0);
+    DECLARE V_Cuantos BIGINT UNSIGNED DEFAULT IF(P_Registros > 0, P_Registros, 18446744073709551615);
+
+    SELECT * FROM centros_costos
+    WHERE (P_Nivel = 0 OR Nivel = P_Nivel)
+        AND (IFNULL(P_Codigo, '') = '' OR Codigo = P_Codigo)
+        AND (IFNULL(P_Nombre, '') = '' OR Nombre = P_Nombre)
+        AND (IFNULL(P_Efecto, '') = '' OR CveEfecto = P_Efecto)
+        AND (P_DigitoAgrupador = 0 OR DigitoAgrupador = P_DigitoAgrupador)
+        AND (IFNULL(P_EdoFinanciero, '') = '' OR EdoFinanciero = P_EdoFinanciero)
+        AND (IFNULL(P_Moneda, '') = '' OR Moneda = P_Moneda)
+        AND (P_RubroNIF = 0 OR RubroNIF = P_RubroNIF)
+        AND (IFNULL(P_AgrupadorSAT, '') = '' OR AgrupadorSAT = P_AgrupadorSAT)
+        AND (P_CveAfectable = '' OR CveAfectable = P_CveAfectable)
+        AND (P_CveStatus = '' OR CveStatus = P_CveStatus)
+    ORDER BY Id
+    LIMIT V_Desde, V_Cuantos;
+END //
+
+CREATE PROCEDURE CentrosCostos_ObtenerPorIdPersonal(P_IdPersonal INT UNSIGNED)
+BEGIN
+    SELECT c.* FROM centros_costos c JOIN centros_costos_personal cp ON cp.IdCentro = c.Id
+    WHERE cp.IdPersonal = P_IdPersonal
+    ORDER BY c.Id;
+END //
+
+CREATE PROCEDURE CentrosCostos_Guardar(INOUT P_Id INT UNSIGNED, P_Nivel INT UNSIGNED, P_Codigo VARCHAR(30),
+    P_Nombre VARCHAR(150), P_CveEfecto VARCHAR(5), P_CveAfectable VARCHAR(5), P_DigitoAgrupador INT UNSIGNED,
+    P_EdoFinanciero VARCHAR(50), P_Moneda VARCHAR(10), P_SegmentoNegocio VARCHAR(50), P_RubroNIF INT UNSIGNED,
+    P_AgrupadorSAT VARCHAR(30), P_CveTipo VARCHAR(5), P_CveStatus VARCHAR(5), P_IdUsuario INT UNSIGNED)
+BEGIN
+    IF P_Id = 0 THEN
+        INSERT INTO centros_costos (Nivel, Codigo, Nombre, CveEfecto, CveAfectable, DigitoAgrupador, EdoFinanciero,
+            Moneda, SegmentoNegocio, RubroNIF, AgrupadorSAT, CveTipo, CveStatus, ModificadoPor)
+        VALUES (P_Nivel, P_Codigo, P_Nombre, P_CveEfecto, P_CveAfectable, P_DigitoAgrupador, P_EdoFinanciero,
+            P_Moneda, P_SegmentoNegocio, P_RubroNIF, P_AgrupadorSAT, P_CveTipo, P_CveStatus, P_IdUsuario);
+        SET P_Id = LAST_INSERT_ID();
+    ELSE
+        UPDATE centros_costos SET Nivel = P_Nivel, Codigo = P_Codigo, Nombre = P_Nombre, CveEfecto = P_CveEfecto,
+            CveAfectable = P_CveAfectable, DigitoAgrupador = P_DigitoAgrupador, EdoFinanciero = P_EdoFinanciero,
+            Moneda = P_Moneda, SegmentoNegocio = P_SegmentoNegocio, RubroNIF = P_RubroNIF,
+            AgrupadorSAT = P_AgrupadorSAT, CveTipo = P_CveTipo, CveStatus = P_CveStatus, ModificadoPor = P_IdUsuario
+        WHERE Id = P_Id;
+        SET P_Id = (SELECT Id FROM centros_costos WHERE Id = P_Id);
+    END IF;
 END //
 
 -- Métodos de pago
