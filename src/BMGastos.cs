@@ -370,7 +370,7 @@ namespace Evlatia.DataLibrary
                 diferencia = gasto.Recibido - total;
 
                 // Passing the caller's transaction lets the wrapper join it. In that case the
-                // Commit below applies to the shared work.
+                // Commit below leaves committing the shared work to the caller.
                 using (var etransaccion = new TransactionWrapper(Globales.ConnectionString, null, transaccion))
                 {
                     var conexion = etransaccion.Connection;

@@ -24,10 +24,10 @@ namespace Evlatia.DataLibrary.Tests
         }
 
         // An installation as its own part of the program registers it, with a folio unlike any id.
-        private static Instalacion NuevaInstalacion(string status = "A")
+        private static (uint Id, uint Folio) NuevaInstalacion(string status = "A")
         {
             uint folio = (uint)azar.Next(1000000, int.MaxValue);
-            return new Instalacion { Id = Ejecutar("INSERT INTO instalaciones (Folio, CveStatus) VALUES (@p0, @p1)", folio, status), Folio = folio };
+            return (Ejecutar("INSERT INTO instalaciones (Folio, CveStatus) VALUES (@p0, @p1)", folio, status), folio);
         }
 
         [Fact]

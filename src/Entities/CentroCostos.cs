@@ -53,7 +53,6 @@ namespace Evlatia.Entities
     /// <summary>Lista de centros de costos.</summary>
     public class CentrosCostos : Listado<CentroCostos>
     {
-        public CentrosCostos() { }
         public CentrosCostos(DbDataReader reader) : base(reader) { }
     }
 }

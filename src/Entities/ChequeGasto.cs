@@ -50,7 +50,6 @@ namespace Evlatia.Entities
     /// <summary>Lista de cheques.</summary>
     public class ChequesGasto : Listado<ChequeGasto>
     {
-        public ChequesGasto() { }
         public ChequesGasto(DbDataReader reader) : base(reader) { }
     }
 }

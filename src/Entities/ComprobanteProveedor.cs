@@ -29,7 +29,6 @@ namespace Evlatia.Entities
     /// <summary>Lista de facturas de proveedor.</summary>
     public class ComprobantesProveedor : Listado<ComprobanteProveedor>
     {
-        public ComprobantesProveedor() { }
         public ComprobantesProveedor(DbDataReader reader) : base(reader) { }
     }
 

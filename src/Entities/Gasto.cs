@@ -63,7 +63,6 @@ namespace Evlatia.Entities
     /// <summary>Lista de gastos.</summary>
     public class GastosComprobante : Listado<Gasto>
     {
-        public GastosComprobante() { }
         public GastosComprobante(DbDataReader reader) : base(reader) { }
     }
 }

@@ -8,7 +8,6 @@ namespace Evlatia.Entities
     public class Instalacion : Registro
     {
         public uint Id { get; set; }
-        public uint Folio { get; set; }
         public Status Status { get; set; }
 
         public Instalacion() { }
@@ -21,7 +20,6 @@ namespace Evlatia.Entities
         public override void Extract(DbDataReader reader)
         {
             Id = reader.UInt("Id");
-            Folio = reader.UInt("Folio");
             Status = StatusHelper.Parse(reader.Texto("CveStatus"));
         }
     }
@@ -29,7 +27,6 @@ namespace Evlatia.Entities
     /// <summary>Lista de instalaciones.</summary>
     public class Instalaciones : Listado<Instalacion>
     {
-        public Instalaciones() { }
         public Instalaciones(DbDataReader reader) : base(reader) { }
     }
 }

@@ -10,8 +10,6 @@ namespace Evlatia.Entities
         public uint Id { get; set; }
         public Logical EsCheque { get; set; }
 
-        public MetodoPago() { }
-
         public MetodoPago(DbDataReader reader)
         {
             Extract(reader);
