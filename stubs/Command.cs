@@ -24,7 +24,6 @@ namespace Zeion.Data.Commands
 
         public object this[string nombre]
         {
-            get { return valores[nombre]; }
             set { valores[nombre] = value; }
         }
 
