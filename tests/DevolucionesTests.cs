@@ -215,6 +215,23 @@ namespace Evlatia.DataLibrary.Tests
         }
 
         [Fact]
+        public void GuardarDevolucion()
+        {
+            var gasto = Guardado(0M);
+            var porCampos = BMGastos.GuardarDevolucion(0, gasto.Id, 25M, Cheque, DateTime.Today, OrigenRegistro.Compras,
+                FlujoDevolucion.Positivo, ProcesoDevolucion.Anticipo, StatusDevolucion.EnPausa, Empleado);
+            var registro = new Devolucion { IdGasto = gasto.Id, Importe = -5M, IdMetodoPago = 1, Flujo = FlujoDevolucion.Negativo, Status = StatusDevolucion.Pendiente };
+
+            Assert.True(BMGastos.GuardarDevolucion(registro));
+
+            Assert.Equal(new[] { porCampos.Id, registro.Id }, BMGastos.ObtenerDevolucionesPorGasto(gasto.Id).Select(d => d.Id));
+            Assert.Equal(OrigenRegistro.Compras, porCampos.Origen);
+            Assert.Equal(ProcesoDevolucion.Anticipo, porCampos.Proceso);
+            Assert.Equal(StatusDevolucion.EnPausa, porCampos.Status);
+            Assert.Equal(-5M, registro.Importe);
+        }
+
+        [Fact]
         public void ObtenerDevolucionesPorIdYFiltros()
         {
             var gasto = Guardado(1000M, Renglon(TipoGasto.NoFacturado, 1, 0, importe: 300), Renglon(TipoGasto.Facturado, 1, 500));
