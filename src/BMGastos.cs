@@ -365,9 +365,8 @@ namespace Evlatia.DataLibrary
                     total += item.Importe;
                 }
 
-                // The computed difference is never written to the expense. Only line amounts
-                // change.
                 diferencia = gasto.Recibido - total;
+                gasto.Diferencia = diferencia;
 
                 // Passing the caller's transaction lets the wrapper join it. In that case the
                 // Commit below leaves committing the shared work to the caller.

@@ -65,6 +65,7 @@ namespace Evlatia.DataLibrary.Tests
             Assert.Equal(TipoGasto.NoFacturado, noFacturado.Tipo);
             Assert.Equal(Status.Activo, noFacturado.Status);
             Assert.Equal(Empleado, noFacturado.ModificadoPor);
+            Assert.Equal(1000M - 280M - 75M, BMGastos.ObtenerGastoPorId(gasto.Id).Diferencia);
         }
 
         [Fact]
