@@ -146,6 +146,9 @@ namespace Evlatia.DataLibrary.Tests
             BMGastos.EliminarSucursalProrrateo(activos[0].Id);
             Assert.Throws<TelnotraException>(() => BMGastos.EliminarSucursalProrrateo(activos[1].Id));
             Assert.Equal(900M, Assert.Single(BMGastos.ObtenerProrrateosPorComprobacion(idRenglon)).Importe);
+
+            Assert.True(DAGastos.EliminarSucursalProrrateo(new Prorrateo { Id = activos[1].Id, ModificadoPor = Empleado }));
+            Assert.Empty(BMGastos.ObtenerProrrateosPorComprobacion(idRenglon));
         }
     }
 }

@@ -107,6 +107,11 @@ namespace Evlatia.DataLibrary.Tests
             Assert.Equal(StatusDevolucion.Autorizado, Assert.Single(BMGastos.ObtenerDevolucionesPorGasto(gasto.Id)).Status);
             Assert.Equal(Logical.Si, Assert.Single(BMGastos.ObtenerComprobacionesPorGasto(gasto.Id)).Procesado);
             Assert.True(BMGastos.AutorizarGastos(new[] { gasto.Id }));
+
+            var sinTransaccion = Guardado(500M, Renglon(TipoGasto.NoFacturado, 1, 0, importe: 800));
+            BMGastos.ProcesarGasto(sinTransaccion);
+            Assert.True(DAGastos.AutorizarGasto(sinTransaccion.Id, Empleado));
+            Assert.Equal(StatusGasto.Autorizado, BMGastos.ObtenerGastoPorId(sinTransaccion.Id).Status);
         }
 
         [Fact]

@@ -1018,6 +1018,7 @@ namespace Evlatia.DataLibrary.Data
             cmd["P_IdGasto"] = idGasto;
             cmd["P_Importe"] = importe;
             cmd["P_IdMetodoPago"] = idMetodoPago;
+            cmd["P_FechaAplicado"] = fechaAplicado;
             cmd["P_CveOrigen"] = OrigenRegistroHelper.ToString(origen);
             cmd["P_CveFlujo"] = FlujoDevolucionHelper.ToString(flujo);
             cmd["P_CveProceso"] = ProcesoDevolucionHelper.ToString(proceso);
@@ -1278,7 +1279,7 @@ namespace Evlatia.DataLibrary.Data
             cmd["P_IdGasto"] = idGasto;
             cmd["P_IdUsuario"] = IdUsuario;
 
-            using (TransactionWrapper wrapper = new TransactionWrapper(Globales.ConnectionString, conexion, transaccion))
+            using (AutoCommitTransactionWrapper wrapper = new AutoCommitTransactionWrapper(Globales.ConnectionString, conexion, transaccion))
             using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, cmd))
                 return reader.RecordsAffected > 0;
         }
@@ -1330,7 +1331,7 @@ namespace Evlatia.DataLibrary.Data
             cmd["P_Id"] = registro.Id;
             cmd["P_IdUsuario"] = registro.ModificadoPor;
 
-            using (TransactionWrapper wrapper = new TransactionWrapper(Globales.ConnectionString, conexion, transaccion))
+            using (AutoCommitTransactionWrapper wrapper = new AutoCommitTransactionWrapper(Globales.ConnectionString, conexion, transaccion))
             using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, cmd))
                 return reader.RecordsAffected > 0;
         }

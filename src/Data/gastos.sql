@@ -449,17 +449,17 @@ BEGIN
 END //
 
 CREATE PROCEDURE Devoluciones_Guardar(INOUT P_Id INT UNSIGNED, P_IdGasto INT UNSIGNED, P_Importe DECIMAL(18,4),
-    P_IdMetodoPago INT UNSIGNED, P_CveOrigen VARCHAR(5), P_CveFlujo VARCHAR(5), P_CveProceso VARCHAR(5),
-    P_CveStatus VARCHAR(5), P_IdUsuario INT UNSIGNED)
+    P_IdMetodoPago INT UNSIGNED, P_FechaAplicado DATETIME, P_CveOrigen VARCHAR(5), P_CveFlujo VARCHAR(5),
+    P_CveProceso VARCHAR(5), P_CveStatus VARCHAR(5), P_IdUsuario INT UNSIGNED)
 BEGIN
     IF P_Id = 0 THEN
-        INSERT INTO devoluciones (IdGasto, Importe, IdMetodoPago, CveOrigen, CveFlujo, CveProceso, CveStatus, ModificadoPor)
-        VALUES (P_IdGasto, P_Importe, P_IdMetodoPago, P_CveOrigen, P_CveFlujo, P_CveProceso, P_CveStatus, P_IdUsuario);
+        INSERT INTO devoluciones (IdGasto, Importe, IdMetodoPago, FechaAplicado, CveOrigen, CveFlujo, CveProceso, CveStatus, ModificadoPor)
+        VALUES (P_IdGasto, P_Importe, P_IdMetodoPago, P_FechaAplicado, P_CveOrigen, P_CveFlujo, P_CveProceso, P_CveStatus, P_IdUsuario);
         SET P_Id = LAST_INSERT_ID();
     ELSE
         UPDATE devoluciones SET IdGasto = P_IdGasto, Importe = P_Importe, IdMetodoPago = P_IdMetodoPago,
-            CveOrigen = P_CveOrigen, CveFlujo = P_CveFlujo, CveProceso = P_CveProceso, CveStatus = P_CveStatus,
-            ModificadoPor = P_IdUsuario
+            FechaAplicado = COALESCE(P_FechaAplicado, FechaAplicado), CveOrigen = P_CveOrigen, CveFlujo = P_CveFlujo,
+            CveProceso = P_CveProceso, CveStatus = P_CveStatus, ModificadoPor = P_IdUsuario
         WHERE Id = P_Id;
         SET P_Id = (SELECT Id FROM devoluciones WHERE Id = P_Id);
     END IF;
