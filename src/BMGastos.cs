@@ -373,9 +373,9 @@ namespace Evlatia.DataLibrary
                 using (var etransaccion = new TransactionWrapper(Globales.ConnectionString, null, transaccion))
                 {
                     var conexion = etransaccion.Connection;
-                    var transaccion2 = etransaccion.Transaction;
+                    var transaccionActual = etransaccion.Transaction;
 
-                    if (!DAGastos.GuardarGasto(gasto, conexion, transaccion2))
+                    if (!DAGastos.GuardarGasto(gasto, conexion, transaccionActual))
                         throw new TelnotraException(Properties.Resources.GastosNoGuardado);
 
                     foreach (var item in comprobaciones)
@@ -384,7 +384,7 @@ namespace Evlatia.DataLibrary
                         item.ModificadoPor = gasto.ModificadoPor;
                         // A failed line returns false before Commit, so the expense header saved
                         // above is not committed either.
-                        if (!DAGastos.GuardarComprobacion(item, conexion, transaccion2))
+                        if (!DAGastos.GuardarComprobacion(item, conexion, transaccionActual))
                             return false;
                     }
 
@@ -959,12 +959,12 @@ namespace Evlatia.DataLibrary
 
                         var impuestos = DAComprobanteProveedor.ObtenerImpuestosPorConcepto(item.Id, conexion);
 
-                        foreach(var ite in impuestos)
+                        foreach(var impuesto in impuestos)
                         {
-                            if (ite.Tipo == TipoImpuesto.Retencion)
-                                importeFinal -= ite.Importe;
+                            if (impuesto.Tipo == TipoImpuesto.Retencion)
+                                importeFinal -= impuesto.Importe;
                             else
-                                importeFinal += ite.Impuesto.ToUpper().Contains("EXENTO") ? 0M : ite.Importe;
+                                importeFinal += impuesto.Impuesto.ToUpper().Contains("EXENTO") ? 0M : impuesto.Importe;
                         }
 
                         // Invoice concepts are stored as unbilled lines with taxes already folded

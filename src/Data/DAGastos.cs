@@ -1270,14 +1270,14 @@ namespace Evlatia.DataLibrary.Data
         /// Permite autorizar un gasto
         /// </summary>
         /// <param name="idGasto">Identificador interno del gasto</param>
-        /// <param name="IdUsuario">Identificador interno del usuario</param>
+        /// <param name="idUsuario">Identificador interno del usuario</param>
         /// <param name="conexion">>conexión con la BD</param>
         /// <param name="transaccion">>transacción a la cual corresponde la ejecución del comando</param>
-        public static bool AutorizarGasto(uint idGasto, uint IdUsuario, DbConnection conexion = null, DbTransaction transaccion = null)
+        public static bool AutorizarGasto(uint idGasto, uint idUsuario, DbConnection conexion = null, DbTransaction transaccion = null)
         {
             Command cmd = CommandsHelper.GetCommand("Gastos.Autorizar");
             cmd["P_IdGasto"] = idGasto;
-            cmd["P_IdUsuario"] = IdUsuario;
+            cmd["P_IdUsuario"] = idUsuario;
 
             using (AutoCommitTransactionWrapper wrapper = new AutoCommitTransactionWrapper(Globales.ConnectionString, conexion, transaccion))
             using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, cmd))
