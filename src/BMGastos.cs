@@ -352,7 +352,6 @@ namespace Evlatia.DataLibrary
                 var comprobaciones = gasto.Comprobaciones;
 
                 var total = default(decimal);
-                var diferencia = default(decimal);
 
                 // Billed lines have their amount recomputed as unit value times quantity minus
                 // discount. Example: 3 × 100 − 20 = 280. Unbilled lines keep the amount they came
@@ -365,8 +364,7 @@ namespace Evlatia.DataLibrary
                     total += item.Importe;
                 }
 
-                diferencia = gasto.Recibido - total;
-                gasto.Diferencia = diferencia;
+                gasto.Diferencia = gasto.Recibido - total;
 
                 // Passing the caller's transaction lets the wrapper join it. In that case the
                 // Commit below leaves committing the shared work to the caller.
@@ -943,8 +941,7 @@ namespace Evlatia.DataLibrary
                 foreach (var idFactura in ids)
                 {
                     // An id of 0 is passed as the first argument for every invoice.
-                    uint idGasto = 0; // También se puede directo en la invocación de función.
-                    if (!DAGastos.AsignarFactura(idGasto, idFactura, gasto.Id, conexion, transaccion)) return false;
+                    if (!DAGastos.AsignarFactura(0, idFactura, gasto.Id, conexion, transaccion)) return false;
 
                     //tomar la de comprobacion de compras para relacionar en descripciones
                     var comprobantes = DAComprobanteProveedor.ObtenerConceptosPorComprobante(idFactura, conexion);

@@ -1096,14 +1096,12 @@ namespace Evlatia.DataLibrary.Data
             cmd["P_CadenaCDA"] = registro.CadenaCDA;
             cmd["P_Usuario"] = registro.ModificadoPor;
 
-            TransactionWrapper wrapper = null;
-
             bool result = false;
 
             // With this wrapper the commit is explicit. It is reached only after the id is read
             // and the cheque is re-read. An exception before it leaves the work uncommitted when
             // the wrapper is disposed.
-            using (wrapper = new TransactionWrapper(Globales.ConnectionString, conexion, transaccion))
+            using (TransactionWrapper wrapper = new TransactionWrapper(Globales.ConnectionString, conexion, transaccion))
             {
                 registro.Id = cmd.GetUInt(wrapper, "P_Id");
                 if (registro.Id != 0)
